@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Common.Tools.ExternalUtils;
-using Common.Tools.Utils;
 
 namespace SupportedSite.SitesCommon
 {
