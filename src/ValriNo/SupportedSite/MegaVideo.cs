@@ -72,7 +72,7 @@ namespace ValriNo.SupportedSite
                     m = Regex.Match( httpResp.Headers[HttpResponseHeader.Location] ?? String.Empty, "v=([^&]+)");
                     if(!m.Success)
                     {
-                        return (uint)ErrorCode.FileWasDeleted;
+                        return (uint)ValriNoSDK.ErrorCode.FileWasDeleted;
                     }
                     else
                     {
@@ -111,7 +111,7 @@ namespace ValriNo.SupportedSite
                 bRes = Misc.parseXML(url, "ROW", list, ref map);
                 if (!bRes)
                 {
-                    return (uint)FM.ErrorCode.FileWasDeleted;
+                    return (uint)ValriNoSDK.ErrorCode.FileWasDeleted;
                 }
             }
 
@@ -138,7 +138,7 @@ namespace ValriNo.SupportedSite
             // also ends with FileWasDeleted.
             if (!bRes)
             {
-                return (uint)FM.ErrorCode.FileWasDeleted;
+                return (uint)ValriNoSDK.ErrorCode.FileWasDeleted;
             }
 
             Decrypter dec = new Decrypter();
@@ -176,7 +176,7 @@ namespace ValriNo.SupportedSite
                     videoInfo.AddVideoLinkInfo(qInfo);
             }
 
-            return (uint)ErrorCode.NoError;
+            return (uint)ValriNoSDK.ErrorCode.NoError;
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using FMDownloaderSDK;
+using ValriNoSDK;
 using System.IO;
 
 namespace ValriNo.SupportedSite

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FMDownloaderSDK;
+using ValriNoSDK;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
@@ -11,12 +11,12 @@ namespace ValriNo.SupportedSite
 	public class Vimeo : AbstractSite
 	{
         #region implemented abstract members of AbstractSite
-		public override FMDownloaderSDK.SiteID SiteID
+		public override ValriNoSDK.SiteID SiteID
 		{
 			get { return SiteID.Vimeo; }
 		}
 
-		public override FMDownloaderSDK.AbstractInfo Parse(PageData page)
+		public override ValriNoSDK.AbstractInfo Parse(PageData page)
         {
             SingleVideoInfo result = new SingleVideoInfo { m_siteID = SiteID, m_url = page.Url };
             page.Data = HTTPOperations.Instance.RequestSource(page.Url);

@@ -5,9 +5,9 @@ using System.IO;
 using System.Net;
 
 using GlobalSettings;
-using FMDownloader.Miscellaneous;
+using ValriNo.Miscellaneous;
 
-using FMDownloaderSDK;
+using ValriNoSDK;
 
 namespace ValriNo.SupportedSite
 {
