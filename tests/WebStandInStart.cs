@@ -15,6 +15,11 @@ namespace ValriNo.Tests
     /// </summary>
     internal static class WebStandInStart
     {
+        /// <summary>
+        /// tests/data/web, the folder the stand-in serves.
+        /// </summary>
+        internal static string Root { get; private set; }
+
         [ModuleInitializer]
         internal static void Start()
         {
@@ -23,8 +28,9 @@ namespace ValriNo.Tests
             {
                 root = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(root));
             }
+            Root = Path.Combine(root, "data", "web");
             int port = new Uri(Environment.GetEnvironmentVariable("http_proxy")).Port;
-            WebStandIn.StandIn.Start(Path.Combine(root, "data", "web"), port, Environment.GetEnvironmentVariable("SSL_CERT_FILE"));
+            WebStandIn.StandIn.Start(Root, port, Environment.GetEnvironmentVariable("SSL_CERT_FILE"));
         }
     }
 }

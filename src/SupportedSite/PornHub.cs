@@ -4,10 +4,10 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Common.Tools.Utils;
+using System.Web;
 using DownloaderCommon;
 using ValriNo;
-using ValriNo.HlsProxyDownloader;
+using SupportedSite.TwitchTools;
 using ValriNo.Miscellaneous;
 using ValriNoSDK;
 using Newtonsoft.Json;
@@ -26,13 +26,13 @@ namespace SupportedSite
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
         private readonly ICurlHelper _curlHelper;
-        private readonly HlsHttpProxy _hlsProxy;
+        private readonly TwitchHttpProxy _hlsProxy;
 
 
         public PornHub(ICurlHelper curlHelper)
         {
             _curlHelper = curlHelper;
-            _hlsProxy = new HlsHttpProxy();
+            _hlsProxy = new TwitchHttpProxy();
             // The proxy listener is started in the background and is not awaited, so a link
             // created right after construction can exist before the listener is ready.
             Task.Factory.StartNew(_hlsProxy.StartListener);
@@ -169,16 +169,16 @@ namespace SupportedSite
                 var hlsBaseUrl = masterUrl.Substring(0, masterUrl.LastIndexOf('/'));
                 var totalContent = HTTPOperations.Instance.RequestSource(masterUrl);
                 var m3u8Parser = new M3U8Parser();
-                var qualities = new HlsDownloadInfo(m3u8Parser.Parse(totalContent), masterUrl).M3U8Content.Qualities;
+                var qualities = new TwitchDownloadInfo(m3u8Parser.Parse(totalContent), masterUrl).M3U8Content.Qualities;
                 // Only the first variant of each master playlist is used; if there are no
                 // variants, Value is null and the URL ends with "/".
                 var lastPlaylist = qualities.FirstOrDefault().Value;
                 var lastPlaylistUrl = $"{hlsBaseUrl}/{lastPlaylist}";
                 var lastPlaylistTotalContent = HTTPOperations.Instance.RequestSource(lastPlaylistUrl);
-                var masterInfo = new HlsDownloadInfo(m3u8Parser.Parse(lastPlaylistTotalContent), lastPlaylistUrl)
+                var masterInfo = new TwitchDownloadInfo(m3u8Parser.Parse(lastPlaylistTotalContent), lastPlaylistUrl)
                     .M3U8Content;
                 var masterDownloader =
-                    new HlsDownloader(new HlsDownloadInfo(masterInfo, lastPlaylistUrl));
+                    new TwitchDownloader(new TwitchDownloadInfo(masterInfo, lastPlaylistUrl));
                 var downloadLink = _hlsProxy.CreateDownloadLink(masterDownloader);
                 var formatType = ExtractVideoFormatFromUrl(url);
                 var height = ExtractHeightFromLink(url);

@@ -6,7 +6,7 @@ using System.Net;
 using Common.Extensions;
 using ValriNo;
 using ValriNoSDK;
-using ValriNo.HlsProxyDownloader;
+using SupportedSite.TwitchTools;
 using SupportedSite.YoutubeParsers;
 
 namespace SupportedSite
@@ -48,14 +48,14 @@ namespace SupportedSite
         }
 
         private readonly Regex _validUrlRegex;
-        private readonly HlsHttpProxy _hlsProxy;
+        private readonly TwitchHttpProxy _hlsProxy;
 
         public xVideos()
         {
             // The id group is required by Parse; a URL that does not match leaves the id empty.
             _validUrlRegex = new Regex(@"(?x)https?://(?:(?:www\.)?xvideos\.com/video|flashservice\.xvideos\.com/embedframe/|static-hw\.xvideos\.com/swf/xv-player\.swf\?.*?\bid_video=)(?<id>[0-9]+)");
 
-            _hlsProxy = new HlsHttpProxy();
+            _hlsProxy = new TwitchHttpProxy();
 
             // The proxy listener runs on a background task for the lifetime of this instance,
             // because the HLS links handed out below point at it.
@@ -135,7 +135,7 @@ namespace SupportedSite
                     var baseUrlOfm3uPlaylists = link.Substring(0, link.LastIndexOf('/'));
                     var hlsContent = HTTPOperations.Instance.RequestSource(link, null);
                     M3U8Parser parser = new M3U8Parser();
-                    var qualities = new HlsDownloadInfo(parser.Parse(hlsContent), link).M3U8Content.Qualities;
+                    var qualities = new TwitchDownloadInfo(parser.Parse(hlsContent), link).M3U8Content.Qualities;
 
                     foreach (var quality in qualities)
                     {
@@ -144,8 +144,8 @@ namespace SupportedSite
                         string info = $@"{baseUrlOfm3uPlaylists}/{qualities[quality.Key]}";
                         string content = HTTPOperations.Instance.RequestSource(info, null);
                         var segmentUrls = new M3U8Parser().Parse(content);
-                        var hlsInfo = new HlsDownloadInfo(segmentUrls, info);
-                        string s = _hlsProxy.CreateDownloadLink(new HlsDownloader(hlsInfo));
+                        var hlsInfo = new TwitchDownloadInfo(segmentUrls, info);
+                        string s = _hlsProxy.CreateDownloadLink(new TwitchDownloader(hlsInfo));
                         var qi = new QualityInfo(s) { m_formatType = FormatType.Mp4 };
                         // Size is estimated from duration and bandwidth in bits per second: 600 s
                         // at 2,000,000 bps gives 150,000,000 bytes.
