@@ -1,5 +1,5 @@
 using ValriNo;
-using ValriNo.HlsProxyDownloader;
+using SupportedSite.TwitchTools;
 using HtmlAgilityPack;
 using Jint;
 using Jint.Runtime.Interop;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ValriNo;
-using ValriNo.AbstractSite;
+using PageData = ValriNo.AbstractSite.PageData;
 using ValriNo.Settings;
 using ValriNoSDK;
 using GlobalSettings;

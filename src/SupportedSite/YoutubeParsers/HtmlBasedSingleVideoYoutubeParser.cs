@@ -5,9 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Common.Tools;
 using ValriNo;
-using ValriNo.AbstractSite;
+using PageData = ValriNo.AbstractSite.PageData;
 using ValriNo.Miscellaneous;
 using ValriNo.SupportedSite;
 using ValriNo.SupportedSite.YouTube;
@@ -101,6 +100,11 @@ namespace SupportedSite.YoutubeParsers
             return singleVideoInfo;
         }
 
+        public AbstractInfo Parse(PageData page, ITimestampDependedSignatureDecipher signatureDecipher)
+        {
+            return Parse(page);
+        }
+
         private void AppendLog(string message)
         {
             if (UseLogging)
@@ -144,7 +148,7 @@ namespace SupportedSite.YoutubeParsers
             // enumerates the result.
             return from QualityInfo qualityInfo in ParseVideoAndAudioInfos(adaptiveFmtMap) where
                     !UnsupportedYoutubeQualities.Entries.Contains(qualityInfo.m_qualityID) &&
-                    qualityInfo.m_formatType != VideoFormatType.VP9 &&
+                    qualityInfo.m_formatType != FormatType.VP9 &&
                     qualityInfo.m_qualityID != 278 &&
                     qualityInfo.m_qualityID != 313
                     select qualityInfo;

@@ -1,5 +1,5 @@
 using ValriNo;
-using ValriNo.AbstractSite;
+using PageData = ValriNo.AbstractSite.PageData;
 using ValriNo.SupportedSite;
 
 namespace SupportedSite.YoutubeParsers

@@ -1,7 +1,7 @@
 namespace SupportedSite.YoutubeParsers
 {
     using ValriNo;
-    using ValriNo.AbstractSite;
+    using PageData = ValriNo.AbstractSite.PageData;
     using ValriNo.Logger;
     using ValriNoSDK;
     using SupportedSite.SitesCommon;
