@@ -77,7 +77,7 @@ namespace SupportedSite.YoutubeParsers
             }
 
             // Parsing
-            var contentParser = new ExternalLibraryYoutubeParser();
+            var contentParser = new ExternalYouTubeParser(null);
 
             foreach (var videoHref in videoHrefs)
             {

@@ -1,5 +1,4 @@
 using ValriNo;
-using ValriNo.GeneralParser;
 using ValriNoSDK;
 using HtmlAgilityPack;
 using SupportedSite.SitesCommon;

@@ -2,7 +2,6 @@ namespace SupportedSite.YoutubeParsers
 {
     using ValriNo;
     using PageData = ValriNo.AbstractSite.PageData;
-    using ValriNo.Logger;
     using ValriNoSDK;
     using SupportedSite.SitesCommon;
     using System;
