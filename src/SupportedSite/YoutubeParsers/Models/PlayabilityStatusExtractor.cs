@@ -1,4 +1,4 @@
-using Common.Tools.Utils;
+using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -16,9 +16,9 @@ namespace SupportedSite.YoutubeParsers.Models
             }
 
             string reason;
-            // A response found to be spoofed is reported as unavailable content, using the
-            // detector's reason.
-            if (YoutubeFakeVideoDetector.IsSpoofedVideo(videoId, responseData, out reason))
+            // A JSON response found to be spoofed is reported as unavailable content, using the
+            // detector's reason; the detector reads JSON only, so a query string is not checked.
+            if (responseData.TrimStart().StartsWith("{") && YoutubeFakeVideoDetector.IsSpoofedVideo(videoId, responseData, out reason))
             {
                 return new PlayabilityStatus("VIDEO_NOT_AVAILABLE_CONTENT", reason);
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Specialized;
-using Common.Tools.Utils;
+using System.Web;
 
 namespace SupportedSite.YoutubeParsers.Models
 {
@@ -21,7 +21,7 @@ namespace SupportedSite.YoutubeParsers.Models
         {
             var queryString = HttpUtility.ParseQueryString(uri.Query);
 
-            return false;
+            return queryString[paramName] != null;
         }
 
         /// <summary>
