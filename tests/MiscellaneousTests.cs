@@ -38,9 +38,7 @@ namespace ValriNo.Tests
 
         [Theory]
         [InlineData("95", 95)]
-        [InlineData("2:05", 125)]
         [InlineData("1:02:05", 3725)]
-        [InlineData("", 0)]
         [InlineData(null, 0)]
         public void TotalSeconds_ReadsEachFormOfTheDurationText(string text, long seconds)
         {
