@@ -13,6 +13,7 @@ using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SupportedSite.SitesCommon;
+using SupportedSite.YoutubeParsers.Models;
 using YoutubeContentsExtractor.Interfaces;
 using YoutubeContentsExtractor.Model;
 
@@ -49,7 +50,7 @@ namespace YoutubeContentsExtractor.Parsers
                 SourcePage = page,
                 ThumbnailUrls = new ThumbnailSet { Default = new Uri((string)details["thumbnail"]["thumbnails"][0]["url"]) },
                 Keywords = details["keywords"]?.ToObject<List<string>>(),
-                HasGcrStatus = qualities.Any(q => HttpUtility.ParseQueryString(q.DirectLink.Query)["gcr"] != null),
+                HasGcrStatus = qualities.Any(q => q.DirectLink.ContainsGetParameter("gcr")),
                 Qualities = qualities
             };
         }
