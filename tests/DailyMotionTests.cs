@@ -33,7 +33,7 @@ namespace ValriNo.Tests
         }
 
         [Fact]
-        public void Parse_TakesTheWholeTitleWithoutThePrefix_AndAddsNoLinkWithoutOne()
+        public void Parse_TakesTheWholeTitleWithoutThePrefix_AndOnlyTheNormalLinkWithoutHqUrl()
         {
             ISite site = new DailyMotion();
 
@@ -43,7 +43,9 @@ namespace ValriNo.Tests
             Assert.Equal("Plain title", video.m_title);
             Assert.Equal(95, video.m_duration);
             Assert.Null(video.m_thumbnail);
-            Assert.Empty(video.VideoLink);
+            QualityInfo normal = Assert.Single(video.VideoLink);
+            Assert.Equal(FormatType.NormalQuality, normal.m_formatType);
+            Assert.Equal("http://www.dailymotion.com/cdn/FLV-320x240/video/x2plain.flv", normal.m_url);
         }
     }
 }

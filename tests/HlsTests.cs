@@ -92,7 +92,7 @@ namespace ValriNo.Tests
         }
 
         [Fact]
-        public void PornHub_WithoutFlashvarsLinks_PrefersTheMp4JsVariables_WithTheHeightFromTheAddress()
+        public void PornHub_WithOnlyADashFlashvarsEntry_PrefersTheMp4JsVariables_WithTheHeightFromTheAddress()
         {
             SingleVideoInfo video = Parse(new global::SupportedSite.PornHub(new CurlHelper()), "https://www.pornhub.com/view_video.php?viewkey=phj");
 

@@ -8,7 +8,7 @@ namespace ValriNo.Tests
     public class PornHubTests
     {
         [Fact]
-        public void Parse_GivesOneLinkPerMediaDefinition_WithCodecsAndWidthFromHeight()
+        public void Parse_GivesOneLinkPerMediaDefinitionButDash_WithCodecsAndWidthFromHeight()
         {
             ISite site = new PornHub();
 
@@ -18,7 +18,7 @@ namespace ValriNo.Tests
             Assert.Equal("Sunset timelapse", video.m_title);
             Assert.Equal(600, video.m_duration);
             Assert.Equal("https://ci.phncdn.com/videos/ph1/thumb.jpg", video.m_thumbnail);
-            Assert.Equal(3, video.VideoLink.Count);
+            Assert.Equal(2, video.VideoLink.Count);
             QualityInfo mp4 = video.VideoLink[0];
             Assert.Equal("https://cv.phncdn.com/videos/ph1/720P_4000K_ph1.mp4", mp4.m_url);
             Assert.Equal(FormatType.VideoMuxed, mp4.m_formatType);

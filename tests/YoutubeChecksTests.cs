@@ -82,18 +82,21 @@ namespace ValriNo.Tests
         }
 
         [Fact]
-        public void YtPlayerConfigParser_ReadsTheDetailsAndStreamMapsFromTheArgs()
+        public void YtPlayerConfigParser_ReadsTheDetailsAndStreamMapsFromTheArgs_AMissingMapAsNull()
         {
-            JObject config = JObject.Parse("{\"args\":{\"adaptive_fmts\":\"itag=137\",\"url_encoded_fmt_stream_map\":\"itag=18\",\"player_response\":"
-                + JsonConvert.ToString("{\"videoDetails\":{\"title\":\"Config video\",\"lengthSeconds\":\"125\",\"thumbnail\":{\"thumbnails\":[{\"url\":\"small.jpg\"},{\"url\":\"large.jpg\"}]}}}") + "}}");
+            string playerResponse = ",\"player_response\":"
+                + JsonConvert.ToString("{\"videoDetails\":{\"title\":\"Config video\",\"lengthSeconds\":\"125\",\"thumbnail\":{\"thumbnails\":[{\"url\":\"small.jpg\"},{\"url\":\"large.jpg\"}]}}}") + "}}";
 
-            YtPlayerConfigInfo info = YtPlayerConfigParser.Parse(config);
+            YtPlayerConfigInfo info = YtPlayerConfigParser.Parse(JObject.Parse("{\"args\":{\"adaptive_fmts\":\"itag=137\",\"url_encoded_fmt_stream_map\":\"itag=18\"" + playerResponse));
 
             Assert.Equal("Config video", info.Title);
             Assert.Equal("large.jpg", info.Thumbnail);
             Assert.Equal(TimeSpan.FromSeconds(125), info.VideoDuration);
             Assert.Equal("itag=137", info.AdaptiveFmtMap);
             Assert.Equal("itag=18", info.FmtMap);
+            YtPlayerConfigInfo adaptiveOnly = YtPlayerConfigParser.Parse(JObject.Parse("{\"args\":{\"adaptive_fmts\":\"itag=137\"" + playerResponse));
+            Assert.Equal("itag=137", adaptiveOnly.AdaptiveFmtMap);
+            Assert.Null(adaptiveOnly.FmtMap);
             Assert.Null(YtPlayerConfigParser.Parse(JObject.Parse("{\"args\":{\"title\":\"no maps\"}}")));
         }
 

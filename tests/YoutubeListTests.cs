@@ -69,7 +69,7 @@ namespace ValriNo.Tests
         [InlineData("ytsearch2:cats", 2)]
         [InlineData("ytsearchall:cats", 3)]
         [InlineData("ytsearch600:cats", 3)]
-        [InlineData("ytsearch:cats", 0)]
+        [InlineData("ytsearch:cats", 1)]
         public void SearchQueryParser_TakesAsManyResultsAsTheCountAllows(string address, int count)
         {
             AbstractSite.PageData page = Page(address);

@@ -32,6 +32,7 @@ namespace ValriNo.Tests
             SingleVideoInfo video = ParseThroughTheFactory("http://www.youtube.com/watch?v=abcdefghijk");
 
             Assert.Equal("Test video", video.m_title);
+            Assert.Equal(SiteID.YouTube, video.m_siteID);
             Assert.Equal(213, video.m_duration);
             Assert.Equal("https://i.ytimg.com/vi/abcdefghijk/default.jpg", video.m_thumbnail);
             Assert.Equal(new List<string> { "test", "video" }, video.Keywords);

@@ -80,9 +80,13 @@ namespace SupportedSite
             {
                 var result = JsonConvert.DeserializeObject<PornHubVideoInfoModel>(flashVars);
                 // Entries with format "dash" come back as the shared NullObject with an empty Url,
-                // and they are still added as a quality.
+                // and they are skipped.
                 foreach (var q in result.Qualities)
                 {
+                    if (q == PornHubVideoInfoModel.PornHubQualityModel.NullObject)
+                    {
+                        continue;
+                    }
                     try
                     {
                         var normalQualityInfos = new QualityInfo(q.Url)

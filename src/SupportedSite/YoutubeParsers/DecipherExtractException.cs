@@ -1,5 +1,4 @@
 using ValriNo;
-using SupportedSite.TwitchTools;
 using HtmlAgilityPack;
 using Jint;
 using Jint.Runtime.Interop;

@@ -251,6 +251,7 @@ namespace SupportedSite.YoutubeParsers
                 m_title = info.Title,
                 m_thumbnail = info.ThumbnailUrls?.Default == null ? string.Empty : info.ThumbnailUrls.Default.ToString(),
                 m_videoID = info.VideoId,
+                m_siteID = SiteID.YouTube,
                 SourcePage = info.SourcePage.ToString(),
                 Keywords = info.Keywords == null ? new List<string>() : new List<string>(info.Keywords),
                 IsCopyrightVideo = info.HasGcrStatus

@@ -112,8 +112,8 @@ namespace SupportedSite.YoutubeParsers
         {
             var videos = new List<VideoInfo>();
             // Pages hold 50 results at start indexes 1, 51, 101 and so on. A limit of 500 gives
-            // ten requests (i from 0 to 9). A limit of 1 gives none, because 1 < 1 is false.
-            for (int i = 0; i * 50 + 1 < limit; i++)
+            // ten requests (i from 0 to 9). A limit of 1 gives one.
+            for (int i = 0; i * 50 + 1 <= limit; i++)
             {
                 var query =
                     baseGdataUrl +

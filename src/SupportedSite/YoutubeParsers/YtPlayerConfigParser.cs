@@ -38,8 +38,8 @@ namespace SupportedSite.YoutubeParsers
                 Title = videoDetails["title"].ToString(), 
                 Thumbnail = videoDetails["thumbnail"]["thumbnails"].Last["url"].ToString(), 
                 VideoDuration = TimeSpan.FromSeconds(long.Parse(videoDetails["lengthSeconds"].ToString())),
-                AdaptiveFmtMap = videoInfo["adaptive_fmts"],
-                FmtMap = videoInfo["url_encoded_fmt_stream_map"]
+                AdaptiveFmtMap = videoInfo.GetValueOrDefault("adaptive_fmts"),
+                FmtMap = videoInfo.GetValueOrDefault("url_encoded_fmt_stream_map")
             };
         }
 

@@ -67,8 +67,9 @@ namespace ValriNo.SupportedSite
             }
 
             // The high-quality link is percent-encoded in the page, so the search markers are
-            // encoded too (%22 is a quote, %3A a colon). The url variable is reused, so it keeps
-            // the earlier value if this marker is absent.
+            // encoded too (%22 is a quote, %3A a colon). The url variable is cleared first, so an
+            // absent marker adds no link.
+            url = null;
             Misc.getHtmlElement(source, "hqURL%22%3A%22", "%22", ref url);
             HexOperations.fromUTF8toString(url, ref url);
             if (!String.IsNullOrEmpty(url))

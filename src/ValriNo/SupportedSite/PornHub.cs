@@ -41,10 +41,11 @@ namespace ValriNo.SupportedSite
                 // then sets the error code.
                 foreach (var quality in model.Qualities)
                 {
+                    // Dash entries come back as NullObject with an empty URL, and are skipped.
+                    if (quality == PornHubVideoInfoModel.PornHubQualityModel.NullObject)
+                        continue;
                     try
                     {
-                        // Dash entries come back as NullObject with an empty URL, and still get
-                        // added here.
                         QualityInfo qInfo = new QualityInfo(quality.Url)
                         {
                             m_formatType = ExtractVideoFormatFromUrl(quality.Url),
