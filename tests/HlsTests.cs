@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 
 using DownloaderCommon;
 using SupportedSite.TwitchTools;
@@ -15,24 +14,10 @@ namespace ValriNo.Tests
 {
     public class HlsTests
     {
-        /// <summary>
-        /// What a local link serves; its listener starts in the background, so a refused
-        /// connection is tried again.
-        /// </summary>
         private static byte[] Fetch(string localLink)
         {
             using HttpClient client = new HttpClient();
-            for (int attempt = 1; ; attempt++)
-            {
-                try
-                {
-                    return client.GetByteArrayAsync(localLink).Result;
-                }
-                catch (AggregateException) when (attempt < 20)
-                {
-                    Thread.Sleep(250);
-                }
-            }
+            return client.GetByteArrayAsync(localLink).Result;
         }
 
         private static byte[] Joined(string folder, params string[] segments)
@@ -103,21 +88,34 @@ namespace ValriNo.Tests
         }
 
         [Fact]
-        public void PornHub_WithOnlyAnM3u8JsVariable_GivesALocalLinkThatServesTheJoinedSegments()
+        public void PornHub_WithOnlyAnM3u8JsVariable_GivesALocalLinkThatServesTheJoinedSegments_BesideAnotherHandlersLink()
         {
-            SingleVideoInfo video = Parse(new global::SupportedSite.PornHub(new CurlHelper()), "https://www.pornhub.com/view_video.php?viewkey=ph4");
+            ISite xVideos = new ValriNo.SupportedSite.xVideos();
+            ISite pornHub = new global::SupportedSite.PornHub(new CurlHelper());
+            SingleVideoInfo video = Parse(pornHub, "https://www.pornhub.com/view_video.php?viewkey=ph4");
 
             QualityInfo link = Assert.Single(video.VideoLink);
             Assert.StartsWith("http://localhost:", link.m_url);
             Assert.Equal(720, link.m_video.Height);
             Assert.Equal(12L * 2000000 / 8, link.m_size);
             Assert.Equal(Joined("ev-h.phncdn.com/hls/videos/ph4/720P_4000K_ph4.mp4", "seg-1-v1-a1.ts", "seg-2-v1-a1.ts"), Fetch(link.m_url));
+            Assert.Equal(Joined("hls.xvideos.com/videos/hls/1/2/3", "hls-720p-0.ts", "hls-720p-1.ts"),
+                Fetch(Parse(xVideos, "https://www.xvideos.com/video12345/sunset_over_the_sea").VideoLink.Last().m_url));
         }
 
         [Fact]
         public void PornHub_GivesCode75ForBrokenFlashvars()
         {
             Parse(new global::SupportedSite.PornHub(new CurlHelper()), "https://www.pornhub.com/view_video.php?viewkey=ph2", 75);
+        }
+
+        [Fact]
+        public void TwitchHttpProxy_TakesItsPortWhenMade_SoTheNextProxyMadeGetsAnother()
+        {
+            Uri first = new Uri(new TwitchHttpProxy().CreateDownloadLink(null));
+            Uri second = new Uri(new TwitchHttpProxy().CreateDownloadLink(null));
+
+            Assert.NotEqual(first.Port, second.Port);
         }
 
         [Fact]

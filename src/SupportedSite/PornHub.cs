@@ -33,8 +33,7 @@ namespace SupportedSite
         {
             _curlHelper = curlHelper;
             _hlsProxy = new TwitchHttpProxy();
-            // The proxy listener is started in the background and is not awaited, so a link
-            // created right after construction can exist before the listener is ready.
+            // The proxy listens from its construction; its accept loop runs in the background.
             Task.Factory.StartNew(_hlsProxy.StartListener);
         }
 

@@ -22,13 +22,14 @@ namespace SupportedSite.TwitchTools {
             _listener = new HttpListener();
             _proxyUrl = string.Format(ProxyUrlTemplate, GetFreePort());
             _listener.Prefixes.Add(_proxyUrl);
+            // The port is taken as soon as it is chosen, so the next proxy made finds it in use.
+            _listener.Start();
         }
 
         /// <summary>
         /// Blocks forever accepting requests; each one is handled on its own task.
         /// </summary>
         public void StartListener() {
-            _listener.Start();
             while (true) {
                 var context = _listener.GetContext();
                 System.Threading.Tasks.Task.Factory.StartNew(() => {
@@ -43,14 +44,16 @@ namespace SupportedSite.TwitchTools {
 
         /// <summary>
         /// Ids count up from zero and are never reused, so each link maps to exactly one
-        /// downloader.
+        /// downloader. The lock lets several threads make links at once.
         /// </summary>
         public string CreateDownloadLink(TwitchDownloader twitchDownloader) {
-            _proxyLinksToDownloaderMap.Add((_currentProxyPathId).ToString(), twitchDownloader);
+            lock (_proxyLinksToDownloaderMap) {
+                _proxyLinksToDownloaderMap.Add((_currentProxyPathId).ToString(), twitchDownloader);
 
-            var downloadPath = _proxyUrl + (_currentProxyPathId);
-            _currentProxyPathId++;
-            return downloadPath;
+                var downloadPath = _proxyUrl + (_currentProxyPathId);
+                _currentProxyPathId++;
+                return downloadPath;
+            }
         }
 
         /// <summary>
