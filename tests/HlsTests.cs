@@ -16,7 +16,7 @@ namespace ValriNo.Tests
     {
         private static byte[] Fetch(string localLink)
         {
-            using HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
             return client.GetByteArrayAsync(localLink).Result;
         }
 
@@ -87,8 +87,12 @@ namespace ValriNo.Tests
             Assert.Equal(720, link.m_video.Height);
         }
 
+        /// <summary>
+        /// ph4's variables: a media playlist without variants, and a master's address joined from
+        /// an earlier variable, with spaces around '='.
+        /// </summary>
         [Fact]
-        public void PornHub_WithOnlyAnM3u8JsVariable_GivesALocalLinkThatServesTheJoinedSegments_BesideAnotherHandlersLink()
+        public void PornHub_WithM3u8JsVariables_GivesALocalLinkForTheMaster_ThatServesTheJoinedSegments_BesideAnotherHandlersLink()
         {
             ISite xVideos = new ValriNo.SupportedSite.xVideos();
             ISite pornHub = new global::SupportedSite.PornHub(new CurlHelper());
@@ -99,6 +103,7 @@ namespace ValriNo.Tests
             Assert.Equal(720, link.m_video.Height);
             Assert.Equal(12L * 2000000 / 8, link.m_size);
             Assert.Equal(Joined("ev-h.phncdn.com/hls/videos/ph4/720P_4000K_ph4.mp4", "seg-1-v1-a1.ts", "seg-2-v1-a1.ts"), Fetch(link.m_url));
+            Assert.IsType<HttpRequestException>(Assert.Throws<AggregateException>(() => Fetch(new Uri(link.m_url).GetLeftPart(UriPartial.Authority) + "/")).InnerException);
             Assert.Equal(Joined("hls.xvideos.com/videos/hls/1/2/3", "hls-720p-0.ts", "hls-720p-1.ts"),
                 Fetch(Parse(xVideos, "https://www.xvideos.com/video12345/sunset_over_the_sea").VideoLink.Last().m_url));
         }

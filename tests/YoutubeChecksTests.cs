@@ -104,6 +104,7 @@ namespace ValriNo.Tests
         [InlineData(18, "Mp4", "360p", Quality.ContentType.VideoWithAudio, 96)]
         [InlineData(137, "Mp4", "1080p", Quality.ContentType.HdVideoOnly, 0)]
         [InlineData(248, "WebM", "1080p", Quality.ContentType.VideoOnly, 0)]
+        [InlineData(333, "WebM", "480p ", Quality.ContentType.VideoOnly, 0)]
         [InlineData(140, "M4a", "", Quality.ContentType.Audio, 128)]
         [InlineData(251, "WebM", "", Quality.ContentType.Audio, 160)]
         [InlineData(999, "", "", Quality.ContentType.VideoOnly, 0)]

@@ -71,6 +71,16 @@ namespace ValriNo.Tests
         }
 
         [Fact]
+        public void HtmlBasedParser_WhosePlayerScriptIsGone_DeciphersNoSWithTheEarlierPagesCode()
+        {
+            HtmlBasedSingleVideoYoutubeParser parser = new HtmlBasedSingleVideoYoutubeParser();
+            string page = HTTPOperations.Instance.RequestSource("http://www.youtube.com/watch?v=htmlbased01");
+            parser.Parse(new AbstractSite.PageData { Url = "http://www.youtube.com/watch?v=htmlbased01", Data = page });
+
+            Assert.Throws<DecipherExtractException>(() => parser.Parse(new AbstractSite.PageData { Url = "http://www.youtube.com/watch?v=htmlbased02", Data = page.Replace("1a2b3c4d", "gone0000") }));
+        }
+
+        [Fact]
         public void ShortAddress_IsResolvedThroughItsRedirectBeforeParsing()
         {
             AbstractSite.PageData page = new AbstractSite.PageData { Url = "http://youtu.be/abcdefghijk" };

@@ -173,8 +173,12 @@ namespace SupportedSite
                 var totalContent = HTTPOperations.Instance.RequestSource(masterUrl);
                 var m3u8Parser = new M3U8Parser();
                 var qualities = new TwitchDownloadInfo(m3u8Parser.Parse(totalContent), masterUrl).M3U8Content.Qualities;
-                // Only the first variant of each master playlist is used; if there are no
-                // variants, Value is null and the URL ends with "/".
+                // Only the first variant of each master playlist is used; a playlist without
+                // variants gives no link.
+                if (qualities.Count == 0)
+                {
+                    return;
+                }
                 var lastPlaylist = qualities.FirstOrDefault().Value;
                 var lastPlaylistUrl = $"{hlsBaseUrl}/{lastPlaylist}";
                 var lastPlaylistTotalContent = HTTPOperations.Instance.RequestSource(lastPlaylistUrl);
@@ -300,9 +304,10 @@ namespace SupportedSite
                 {
                     continue;
                 }
-                // Only the first '=' separates the name from the value; any further '='
+                // Only the first '=' separates the name, trimmed, from the value; any further '='
                 // characters, for example in query strings, are joined back into the value.
                 var parts = Regex.Replace(trimmed, @"var\s+", "").Split('=');
+                parts[0] = parts[0].Trim();
                 if (!vars.ContainsKey(parts[0]))
                 {
                     vars.Add(parts[0], parts.Length > 2
@@ -336,7 +341,7 @@ namespace SupportedSite
                     var items = JsonConvert.DeserializeObject<JArray>(jsVar.Value).ToObject<List<JObject>>()
                         .Where(x => !string.IsNullOrEmpty((string)x["url"]))
                         .Select(x => normalizeHashIfNeeded(x["url"].ToString()))
-                        .Select(x => new QualityModel(ExtractVideoFormatFromUrl(x).ToString().ToLower(), x))
+                        .Select(x => new QualityModel(x.Contains("m3u8") ? "m3u8" : ExtractVideoFormatFromUrl(x).ToString().ToLower(), x))
                         .ToList();
                     if (items.Count > 0)
                     {

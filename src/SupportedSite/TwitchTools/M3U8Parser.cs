@@ -20,9 +20,8 @@ namespace SupportedSite.TwitchTools
                 m3U8Content = new M3U8Content();
             }
 
-            // Splits on '\n' only, so a playlist with "\r\n" endings keeps a trailing '\r' on
-            // every line, and the header check then throws.
-            string[] lines = data.Split('\n');
+            // Lines may end in "\n" or "\r\n".
+            string[] lines = data.Replace("\r\n", "\n").Split('\n');
 
             // Split always yields at least one element, so this branch is always taken and an
             // empty input fails the header check instead.
@@ -66,10 +65,9 @@ namespace SupportedSite.TwitchTools
                                         // given and resolved against the playlist's folder at
                                         // download time.
                                         m3U8Content.Chunks.Add(lines[i + 1]);
-                                        // "10.010," becomes "10.010"; a title after the comma or a
-                                        // sign makes the parse fail and that segment adds nothing
-                                        // to Duration.
-                                        if (Double.TryParse(extIndex[1].Replace(",", ""), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var duration)) {
+                                        // "10.010,title" gives "10.010"; a sign makes the parse
+                                        // fail and that segment adds nothing to Duration.
+                                        if (Double.TryParse(extIndex[1].Split(',')[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var duration)) {
                                             m3U8Content.Duration += duration;
                                         }
                                     }

@@ -90,10 +90,10 @@ namespace SupportedSite.TwitchTools
             var req = new HttpRequestMessage(HttpMethod.Post, _graphQlUri) {Content = stringContent};
             var httpResponse = MakeRequest(req, ref _cookieContainer);
             var response = httpResponse.Content.ReadAsStringAsync().Result;
-            // The fields are read by regex, not parsed, so escaped quotes end a value early. If
+            // The fields are read by regex, escapes included, and then decoded as JSON strings. If
             // there is no match, an empty string is returned, not null.
-            var description = Regex.Match(response, "title\":\"(.+?)\"").Groups[1].Value;
-            var posterUrl = Regex.Match(response, "previewThumbnailURL\":\"(.+?)\"").Groups[1].Value;
+            var description = JsonConvert.DeserializeObject<string>("\"" + Regex.Match(response, "title\":\"((?:\\\\.|[^\"\\\\])+?)\"").Groups[1].Value + "\"");
+            var posterUrl = JsonConvert.DeserializeObject<string>("\"" + Regex.Match(response, "previewThumbnailURL\":\"((?:\\\\.|[^\"\\\\])+?)\"").Groups[1].Value + "\"");
             
             return Tuple.Create(description, posterUrl);
         }
@@ -195,11 +195,10 @@ namespace SupportedSite.TwitchTools
             
             root = JsonConvert.DeserializeObject(MakeRequest(req, ref _cookieContainer).Content.ReadAsStringAsync().Result);
             // The clip operation is sent as a batch array, so the reply is read from its first
-            // element. With the empty-string fallback, the indexers below would throw rather than
-            // yield empty values.
+            // element. With the empty-string fallback, HasValues is false and both become empty.
             JToken playbackAccessToken = root[0]?.data?.clip?.playbackAccessToken as JToken ?? "";
-            var signature = playbackAccessToken["signature"].ToString();
-            var value = playbackAccessToken["value"].ToString();
+            var signature = playbackAccessToken.HasValues ? playbackAccessToken["signature"].ToString() : "";
+            var value = playbackAccessToken.HasValues ? playbackAccessToken["value"].ToString() : "";
             
             return new AuthorizationInfo
             {

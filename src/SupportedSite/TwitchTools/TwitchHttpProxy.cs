@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -15,8 +15,8 @@ namespace SupportedSite.TwitchTools {
         private const string ProxyUrlTemplate = "http://localhost:{0}/";
         private readonly string _proxyUrl;
 
-        private readonly Dictionary<string, TwitchDownloader> _proxyLinksToDownloaderMap =
-            new Dictionary<string, TwitchDownloader>();
+        private readonly ConcurrentDictionary<string, TwitchDownloader> _proxyLinksToDownloaderMap =
+            new ConcurrentDictionary<string, TwitchDownloader>();
 
         public TwitchHttpProxy() {
             _listener = new HttpListener();
@@ -27,16 +27,26 @@ namespace SupportedSite.TwitchTools {
         }
 
         /// <summary>
-        /// Blocks forever accepting requests; each one is handled on its own task.
+        /// Blocks forever accepting requests; each one is handled on its own task. The response is
+        /// always closed: a path that is no link answers 404, and a segment that cannot be fetched
+        /// answers 502 if nothing was sent yet.
         /// </summary>
         public void StartListener() {
             while (true) {
                 var context = _listener.GetContext();
                 System.Threading.Tasks.Task.Factory.StartNew(() => {
-                    _proxyLinksToDownloaderMap[context.Request.Url.Segments[1]]
-                        .StartDownload(context.Response.OutputStream);
-                    context.Response.OutputStream.Flush();
-                    context.Response.OutputStream.Close();
+                    try {
+                        _proxyLinksToDownloaderMap[context.Request.Url.Segments[1]]
+                            .StartDownload(context.Response.OutputStream);
+                        context.Response.OutputStream.Flush();
+                        context.Response.OutputStream.Close();
+                    } catch (Exception e) {
+                        try {
+                            context.Response.StatusCode = e is WebException ? 502 : 404;
+                        } catch (InvalidOperationException) {
+                            // Segments were sent already; the output ends where it stopped.
+                        }
+                    }
                     context.Response.Close();
                 });
             }
@@ -44,11 +54,12 @@ namespace SupportedSite.TwitchTools {
 
         /// <summary>
         /// Ids count up from zero and are never reused, so each link maps to exactly one
-        /// downloader. The lock lets several threads make links at once.
+        /// downloader. The lock lets several threads make links at once, and the map may be read
+        /// by the listener's tasks meanwhile.
         /// </summary>
         public string CreateDownloadLink(TwitchDownloader twitchDownloader) {
             lock (_proxyLinksToDownloaderMap) {
-                _proxyLinksToDownloaderMap.Add((_currentProxyPathId).ToString(), twitchDownloader);
+                _proxyLinksToDownloaderMap.TryAdd((_currentProxyPathId).ToString(), twitchDownloader);
 
                 var downloadPath = _proxyUrl + (_currentProxyPathId);
                 _currentProxyPathId++;

@@ -38,8 +38,8 @@ namespace SupportedSite.YoutubeParsers
         private readonly StringBuilder _log = new StringBuilder();
 
         /// <summary>
-        /// Set on each Parse call; it stays as the previous value, or null, if extraction fails, so
-        /// deciphering "s" entries then relies on whatever is here.
+        /// Set on each Parse call, and null when extraction fails, so an "s" entry is never
+        /// deciphered with an earlier page's code.
         /// </summary>
         private ITimestampDependedSignatureDecipher _pageRelevantDecipher;
 
@@ -67,6 +67,7 @@ namespace SupportedSite.YoutubeParsers
             }
             catch
             {
+                _pageRelevantDecipher = null;
                 if (IssueOccured != null)
                 {
                     IssueOccured(new Uri(page.Url), YoutubeIssueTypes.DecipherExtractionError);
@@ -251,8 +252,15 @@ namespace SupportedSite.YoutubeParsers
             return list;
         }
 
+        /// <summary>
+        /// Without this page's decipher an "s" cannot be read, and the parse fails.
+        /// </summary>
         private string Decode(string[] keyValue)
         {
+            if (_pageRelevantDecipher == null)
+            {
+                throw new DecipherExtractException();
+            }
             return _pageRelevantDecipher.Decipher(keyValue[1]);
         }
 

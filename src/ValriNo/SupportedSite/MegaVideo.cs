@@ -171,7 +171,7 @@ namespace ValriNo.SupportedSite
             if (!String.IsNullOrEmpty(url_hd))
             {
                     QualityInfo qInfo = new QualityInfo(url_hd);
-                    qInfo.m_formatType = FormatType.NormalQuality;
+                    qInfo.m_formatType = FormatType.HighQuality;
                     qInfo.m_useMultiThreadDownload = false;
                     videoInfo.AddVideoLinkInfo(qInfo);
             }

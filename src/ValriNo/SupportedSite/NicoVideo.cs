@@ -98,9 +98,10 @@ namespace ValriNo.SupportedSite
 
             byte[] bytes = Encoding.ASCII.GetBytes(requestPostData);
             request.ContentLength = bytes.Length;
-            Stream os = request.GetRequestStream();
-            os.Write(bytes, 0, bytes.Length);
-            os.Close();
+            using (Stream os = request.GetRequestStream())
+            {
+                os.Write(bytes, 0, bytes.Length);
+            }
 
             // The body is never read; the call is made only so the cookie container receives the
             // cookies set by the login reply.

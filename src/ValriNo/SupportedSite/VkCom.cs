@@ -59,9 +59,10 @@ namespace ValriNo.SupportedSite
             // ContentLength must be set before GetRequestStream and must equal the bytes written,
             // or the request fails.
             httpRequest.ContentLength = postData.Length;
-            Stream tmpStream = httpRequest.GetRequestStream();
-            tmpStream.Write(postData, 0, postData.Length);
-            tmpStream.Close();
+            using (Stream tmpStream = httpRequest.GetRequestStream())
+            {
+                tmpStream.Write(postData, 0, postData.Length);
+            }
 
             using (HttpWebResponse response = (HttpWebResponse)HttpGen.Instance().GetResponse(httpRequest))
             {

@@ -32,7 +32,8 @@ namespace SupportedSite.YoutubeParsers.Models
 
         /// <summary>
         /// Order matters because the first matching list wins. Non-positive codes are Undefined,
-        /// and any code in no list, including unknown ones, falls through to VideoOnly.
+        /// a WebM video code with an audio bitrate is VideoWithAudio, and any code in no list,
+        /// including unknown ones, falls through to VideoOnly.
         /// </summary>
         private Quality.ContentType GetType(int itag)
         {
@@ -40,7 +41,8 @@ namespace SupportedSite.YoutubeParsers.Models
             {
                 return Quality.ContentType.Undefined;
             }
-            if (Mobile3gpItags.Contains(itag) || Mp4WithAudioItags.Contains(itag))
+            if (Mobile3gpItags.Contains(itag) || Mp4WithAudioItags.Contains(itag) ||
+                WebmVideoItags.Contains(itag) && AudioBitrateByItagMap.ContainsKey(itag))
             {
                 return Quality.ContentType.VideoWithAudio;
             }
@@ -118,7 +120,7 @@ namespace SupportedSite.YoutubeParsers.Models
 
         private readonly int[] Mp4VideoOnlyItags = new int[]
         {
-            160, 133, 134, 135, 136, 137, 298, 299, 264, 266, 138
+            37, 160, 133, 134, 135, 136, 137, 298, 299, 264, 266, 138
         };
 
         private readonly int[] Mp4WithAudioItags = new int[]
@@ -128,7 +130,7 @@ namespace SupportedSite.YoutubeParsers.Models
 
         private readonly int[] WebmVideoItags = new int[]
         {
-            43, 278, 242, 243, 244, 247, 248, 271, 313, 272, 302, 303, 308, 315, 330, 331, 332, 334, 335, 336, 337
+            43, 46, 278, 242, 243, 244, 247, 248, 271, 313, 272, 302, 303, 308, 315, 330, 331, 332, 333, 334, 335, 336, 337
         };
 
         private readonly int[] WebmAudioItags = new int[]
