@@ -88,11 +88,10 @@ namespace ValriNo.Tests
         }
 
         /// <summary>
-        /// ph4's variables: a media playlist without variants, and a master's address joined from
-        /// an earlier variable, with spaces around '='.
+        /// ph4's master address is joined from an earlier variable, with spaces around '='.
         /// </summary>
         [Fact]
-        public void PornHub_WithM3u8JsVariables_GivesALocalLinkForTheMaster_ThatServesTheJoinedSegments_BesideAnotherHandlersLink()
+        public void PornHub_WithOnlyAnM3u8JsVariable_GivesALocalLinkThatServesTheJoinedSegments_BesideAnotherHandlersLink()
         {
             ISite xVideos = new ValriNo.SupportedSite.xVideos();
             ISite pornHub = new global::SupportedSite.PornHub(new CurlHelper());
