@@ -74,12 +74,10 @@ namespace ValriNo.SupportedSite
             HexOperations.fromUTF8toString(url, ref url);
             if (!String.IsNullOrEmpty(url))
             {
-                QualityInfo qInfo2 = null;
-
                 // Backslashes escaping the slashes are stripped before the link is stored.
                 url = url.Replace("\\", "");
 
-                qInfo2 = new QualityInfo(url);
+                QualityInfo qInfo2 = new QualityInfo(url);
                 qInfo2.m_formatType = FormatType.HighQuality;
                 videoInfo.AddVideoLinkInfo(qInfo2);
             }

@@ -119,8 +119,7 @@ namespace ValriNo.SupportedSite
             videoInfo.m_title = Convert.ToString(map["title"]).Replace('+', ' ');
             bRes = HexOperations.fromUTF8toString(videoInfo.m_title, ref videoInfo.m_title);
 
-            string sTime = null;
-            sTime = Convert.ToString(map["runtime"]);
+            string sTime = Convert.ToString(map["runtime"]);
             if (!String.IsNullOrEmpty(sTime))
             {
                 // runtime is read as a whole number. Non-numeric text makes Convert.ToInt64 throw.
@@ -142,11 +141,11 @@ namespace ValriNo.SupportedSite
             }
 
             Decrypter dec = new Decrypter();
-            string foo = dec.decrypt(un, k1, k2);
+            string fileKey = dec.decrypt(un, k1, k2);
 
-            if (!String.IsNullOrEmpty(foo))
+            if (!String.IsNullOrEmpty(fileKey))
             {
-                QualityInfo qInfo = new QualityInfo("http://www" + s + ".megavideo.com/files/" + foo + "/");
+                QualityInfo qInfo = new QualityInfo("http://www" + s + ".megavideo.com/files/" + fileKey + "/");
                 qInfo.m_formatType = FormatType.NormalQuality;
                 // Both links are downloaded over a single connection.
                 qInfo.m_useMultiThreadDownload = false;

@@ -51,10 +51,10 @@ namespace ValriNo.SupportedSite
 
             // Only the password falls back to an empty string when null; the login is escaped as
             // is, and the escaped form is plain ASCII, so the ASCII encoding below loses nothing.
-            string str1 = String.Format("act=login&q=1&al_frame=1&expire=&captcha_sid=&captcha_key=&from_host=vk.com&email={0}&pass={1}",
+            string requestPostData = String.Format("act=login&q=1&al_frame=1&expire=&captcha_sid=&captcha_key=&from_host=vk.com&email={0}&pass={1}",
                 Uri.EscapeDataString(HttpGen.Instance().GlobalInfo.m_VkontakteInfo.m_login), Uri.EscapeDataString(HttpGen.Instance().GlobalInfo.m_VkontakteInfo.m_password ?? String.Empty));
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] postData = encoding.GetBytes(str1);
+            byte[] postData = encoding.GetBytes(requestPostData);
 
             // ContentLength must be set before GetRequestStream and must equal the bytes written,
             // or the request fails.
@@ -64,7 +64,7 @@ namespace ValriNo.SupportedSite
                 tmpStream.Write(postData, 0, postData.Length);
             }
 
-            using (HttpWebResponse response = (HttpWebResponse)HttpGen.Instance().GetResponse(httpRequest))
+            using (HttpWebResponse response = HttpGen.Instance().GetResponse(httpRequest))
             {
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
                 {
