@@ -97,23 +97,23 @@ namespace SupportedSite.YoutubeParsers
 
                 foreach (var quality in videoEntries)
                 {
-                    var info2 = new YouTubeQualityInfo(quality.DirectLink.ToString())
+                    var videoQualityInfo = new YouTubeQualityInfo(quality.DirectLink.ToString())
                     {
                         m_formatType = ToFormatType(quality.FileFormat),
                         m_size = quality.Size,
                         m_qualityID = quality.Itag
                     };
-                    YoutubeQualityAssigner.Assign(info2);
+                    YoutubeQualityAssigner.Assign(videoQualityInfo);
 
                     // The format check comes after the quality assignment, and Mhtml maps to F4V
                     // in ToFormatType, so anything that reaches here as F4V gets no audio links
                     // and is never added.
-                    if (info2.m_formatType == FormatType.F4V)
+                    if (videoQualityInfo.m_formatType == FormatType.F4V)
                         continue;
 
                     // Every video entry gets the full audio list attached, not just one track.
-                    FillAudioInfo(audioEntries, info2);
-                    newInfo.AddVideoLinkInfo(info2);
+                    FillAudioInfo(audioEntries, videoQualityInfo);
+                    newInfo.AddVideoLinkInfo(videoQualityInfo);
                 }
 
                 // Picks the entry with the highest audio bitrate; on a tie the first one in list
@@ -156,13 +156,13 @@ namespace SupportedSite.YoutubeParsers
 
         private HybridSingleVideoYTParser BuildParser()
         {
-            var parserDownloadCountHandler =
+            var parser =
                 new HybridSingleVideoYTParser.HybridSingleVideoYTParserBuilder().WithParsingIssuesAnalyticsSender(
                         _analyticsSender)
                     .WithVideoInfoBasedParser()
                     .WithJsonBasedParser().WithYtPlayerConfigBasedParser().Build();
 
-            return parserDownloadCountHandler;
+            return parser;
         }
 
         private void LoadPageData(ref PageData page)
@@ -264,7 +264,7 @@ namespace SupportedSite.YoutubeParsers
             {
                 var audioInfo = new QualityInfo(audioEntry.DirectLink.ToString())
                 {
-                    m_qualityID = Convert.ToInt32(audioEntry.Itag)
+                    m_qualityID = audioEntry.Itag
                 };
                 YoutubeQualityAssigner.Assign(audioInfo);
                 youTubeQualityInfo.AddAudioLinkInfo(audioInfo);

@@ -147,7 +147,7 @@ namespace SupportedSite.YoutubeParsers
             }
             // Filtering is lazy; the entries are parsed and deciphered only when the caller
             // enumerates the result.
-            return from QualityInfo qualityInfo in ParseVideoAndAudioInfos(adaptiveFmtMap) where
+            return from qualityInfo in ParseVideoAndAudioInfos(adaptiveFmtMap) where
                     !UnsupportedYoutubeQualities.Entries.Contains(qualityInfo.m_qualityID) &&
                     qualityInfo.m_formatType != FormatType.VP9 &&
                     qualityInfo.m_qualityID != 278 &&
@@ -197,10 +197,10 @@ namespace SupportedSite.YoutubeParsers
             string cleanedFmtMap = Regex.Replace(fmtMap, "\\+codecs=\".*?\"", "");
             List<string> entries = cleanedFmtMap.Split(',').ToList();
 
-            foreach (string b in entries)
+            foreach (string entryText in entries)
             {
                 YouTubeEntry entry = new YouTubeEntry();
-                var keyValues = Regex.Split(b, "\\\\u0026");
+                var keyValues = Regex.Split(entryText, "\\\\u0026");
                 // Defaults to "signature" as the query key for the signature; an "sp" pair
                 // overrides this key for the current entry.
                 string ciphered = "signature";
@@ -208,35 +208,35 @@ namespace SupportedSite.YoutubeParsers
                 {
                     Regex regex = new Regex("=");
                     // Splits only at the first '=', so values that contain '=' stay intact. A pair
-                    // with no '=' leaves e[1] out of range for the recognised keys.
-                    var e = regex.Split(keyValue, 2);
-                    switch (e[0])
+                    // with no '=' leaves pair[1] out of range for the recognised keys.
+                    var pair = regex.Split(keyValue, 2);
+                    switch (pair[0])
                     {
                         case "itag":
-                            entry.Itag = e[1];
+                            entry.Itag = pair[1];
                             break;
                         case "url":
-                            entry.Url = Uri.UnescapeDataString(e[1]);
+                            entry.Url = Uri.UnescapeDataString(pair[1]);
                             break;
                         case "quality":
-                            entry.Quality = e[1];
+                            entry.Quality = pair[1];
                             break;
                         case "sig":
-                            entry.Sig = e[1];
+                            entry.Sig = pair[1];
                             break;
                         case "s":
                             // A "sig" is already plain text, but an "s" is enciphered and must
                             // pass through the page's decipher before use.
-                            entry.Sig = Decode(e);
+                            entry.Sig = Decode(pair);
                             break;
                         case "fallback_host":
-                            entry.FallbackHost = e[1];
+                            entry.FallbackHost = pair[1];
                             break;
                         case "type":
-                            entry.Type = Uri.UnescapeDataString(e[1]);
+                            entry.Type = Uri.UnescapeDataString(pair[1]);
                             break;
                         case "sp":
-                            ciphered = e[1];
+                            ciphered = pair[1];
                             break;
                     }
                 }

@@ -84,8 +84,8 @@ namespace SupportedSite.YoutubeParsers
             // are.
             if (page.Url.Contains(@"http://youtu.be"))
             {
-                var httpResponseMessage = HttpGen.Instance().CreateRequest(page.Url, true);
-                using (var response = HttpGen.Instance().GetResponse(httpResponseMessage))
+                var request = HttpGen.Instance().CreateRequest(page.Url, true);
+                using (var response = HttpGen.Instance().GetResponse(request))
                 {
                     page.Url = response.ResponseUri.ToString();
                 }

@@ -24,14 +24,14 @@ namespace SupportedSite.YoutubeParsers
 
         private static string DecodeFromUtf8(string utf8String)
         {
-            var unicodeString = new byte[utf8String.Length];
+            var bytes = new byte[utf8String.Length];
 
             for (int i = 0; i < utf8String.Length; i++)
             {
-                unicodeString[i] = (byte)utf8String[i];
+                bytes[i] = (byte)utf8String[i];
             }
 
-            return Encoding.UTF8.GetString(unicodeString, 0, unicodeString.Length);
+            return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
         }
 
         /// <summary>
@@ -95,21 +95,17 @@ namespace SupportedSite.YoutubeParsers
         /// </summary>
         private static string GetValidData(string data)
         {
-            string pattern = "";
-
             // ESCAPING
             data = data.Replace("\\", "\\\\");
             data = data.Replace("\"", "\\\"");
-            pattern = "\\\\\".+?\\\\\":\\\\\"";
-            RegexOptions options = RegexOptions.None;
-            var regex = new Regex(pattern, options);
+            string pattern = "\\\\\".+?\\\\\":\\\\\"";
+            var regex = new Regex(pattern);
             string matchValue = regex.Match(data).Groups[0].ToString();
             string replaced = matchValue.Replace(@"\""", @"""");
             data = data.Replace(matchValue, replaced);
 
             pattern = "\\\\\",\\\\\".+?\\\\\":\\\\\"";
-            options = RegexOptions.None;
-            regex = new Regex(pattern, options);
+            regex = new Regex(pattern);
             foreach (Match match in regex.Matches(data))
             {
                 if (match.Success)

@@ -41,10 +41,10 @@ namespace SupportedSite.YoutubeParsers
             page.Data = ValriNo.HTTPOperations.Instance.RequestSourceWithCookies(page.Url, ref _youtubeRequestCookieCollection, null);
             var document = new HtmlDocument();
             document.LoadHtml(page.Data);
-            var operations = new MoreVideosExtractor(_operations);
+            var moreVideosExtractor = new MoreVideosExtractor(_operations);
             // The page is expanded with all load-more fragments before links are selected, so the
             // document then holds the combined HTML.
-            document.LoadHtml(operations.GetPageData(document, page.Data, 100));
+            document.LoadHtml(moreVideosExtractor.GetPageData(document, page.Data, 100));
             var videoHrefs = new List<string>();
             var hrefCollectionNode = document.DocumentNode.SelectNodes(_hrefNodeSelector);
 

@@ -54,16 +54,16 @@ namespace SupportedSite.YoutubeParsers
                 foreach (var hrefNode in hrefCollectionNodeForChannel)
                 {
                     var href = hrefNode.Attributes["href"].Value;
-                    var plName = youtubeDomain + href;
+                    var playlistUrl = youtubeDomain + href;
 
                     // Each playlist triggers its own requests, so total cost grows with the number
                     // of linked playlists.
-                    var pnlParser = new YoutubePlaylistParser(_operations);
-                    var pnlListInfo = pnlParser.Parse(new PageData { Url = plName }) as ListVideoInfo;
+                    var playlistParser = new YoutubePlaylistParser(_operations);
+                    var playlistInfo = playlistParser.Parse(new PageData { Url = playlistUrl }) as ListVideoInfo;
 
                     // Results that are not a ListVideoInfo are dropped without error.
-                    if (pnlListInfo != null)
-                        listInfo.m_listInfo.Add(pnlListInfo);
+                    if (playlistInfo != null)
+                        listInfo.m_listInfo.Add(playlistInfo);
                 }
             }
 
@@ -76,13 +76,13 @@ namespace SupportedSite.YoutubeParsers
                     foreach (var hrefNode in hrefCollectionNodeForPlaylist)
                     {
                         var href = hrefNode.Attributes["href"].Value;
-                        var plName = youtubeDomain + href;
+                        var playlistUrl = youtubeDomain + href;
 
-                        var pnlParser = new YoutubePlaylistParser(_operations);
-                        var pnlListInfo = pnlParser.Parse(new PageData { Url = plName }) as ListVideoInfo;
+                        var playlistParser = new YoutubePlaylistParser(_operations);
+                        var playlistInfo = playlistParser.Parse(new PageData { Url = playlistUrl }) as ListVideoInfo;
 
-                        if (pnlListInfo != null)
-                            listInfo.m_listInfo.Add(pnlListInfo);
+                        if (playlistInfo != null)
+                            listInfo.m_listInfo.Add(playlistInfo);
                     }
             }
 

@@ -16,7 +16,7 @@ namespace SupportedSite.YoutubeParsers.Models
             string qualityLabel = GetQualityLabel(fmtmapItag) ?? string.Empty;
             // When HLS info is given, its media type alone decides the content type. The code
             // still drives the format, label and bitrate.
-            var type = hlsInfo != null ? GetType(hlsInfo) : GetType(fmtmapItag); ;
+            var type = hlsInfo != null ? GetType(hlsInfo) : GetType(fmtmapItag);
             int bitrate = GetBitrate(fmtmapItag);
             return new Quality(fmtmapItag, format, qualityLabel, type, bitrate);
         }
