@@ -88,7 +88,7 @@ namespace SupportedSite
                     }
                     try
                     {
-                        var normalQualityInfos = new QualityInfo(q.Url)
+                        var normalQualityInfo = new QualityInfo(q.Url)
                         {
                             m_formatType = ExtractVideoFormatFromUrl(q.Url),
                             m_audio = new FormatCodecAudioAdapter()
@@ -105,7 +105,7 @@ namespace SupportedSite
                                 CodecID = CodecID.avc1_64001E
                             }
                         };
-                        data.AddVideoLinkInfo(normalQualityInfos);
+                        data.AddVideoLinkInfo(normalQualityInfo);
                     }
                     catch (Exception e)
                     {
@@ -179,21 +179,21 @@ namespace SupportedSite
                 {
                     return;
                 }
-                var lastPlaylist = qualities.FirstOrDefault().Value;
-                var lastPlaylistUrl = $"{hlsBaseUrl}/{lastPlaylist}";
-                var lastPlaylistTotalContent = HTTPOperations.Instance.RequestSource(lastPlaylistUrl);
-                var masterInfo = new TwitchDownloadInfo(m3u8Parser.Parse(lastPlaylistTotalContent), lastPlaylistUrl)
+                var variantPlaylist = qualities.FirstOrDefault().Value;
+                var variantPlaylistUrl = $"{hlsBaseUrl}/{variantPlaylist}";
+                var variantPlaylistContent = HTTPOperations.Instance.RequestSource(variantPlaylistUrl);
+                var variantInfo = new TwitchDownloadInfo(m3u8Parser.Parse(variantPlaylistContent), variantPlaylistUrl)
                     .M3U8Content;
-                var masterDownloader =
-                    new TwitchDownloader(new TwitchDownloadInfo(masterInfo, lastPlaylistUrl));
-                var downloadLink = _hlsProxy.CreateDownloadLink(masterDownloader);
+                var variantDownloader =
+                    new TwitchDownloader(new TwitchDownloadInfo(variantInfo, variantPlaylistUrl));
+                var downloadLink = _hlsProxy.CreateDownloadLink(variantDownloader);
                 var formatType = ExtractVideoFormatFromUrl(url);
                 var height = ExtractHeightFromLink(url);
                 var qualityInfo = CreateQualityInfo(downloadLink, formatType,
                     height);
                 // Size is an estimate from duration times bandwidth in bits, for example 600 s *
                 // 2,000,000 bps / 8 = 150,000,000 bytes.
-                qualityInfo.m_size = (long)masterInfo.Duration *
+                qualityInfo.m_size = (long)variantInfo.Duration *
                                      qualities.FirstOrDefault().Key.Bandwidth / 8;
                 singleVideoInfo.AddVideoLinkInfo(qualityInfo);
             });

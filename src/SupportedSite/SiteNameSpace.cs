@@ -114,11 +114,11 @@ namespace SupportedSite
             var flv_url = re.Match(page.Data).Groups[1].Value;
             if (!string.IsNullOrEmpty(flv_url))
             {
-                var st = new QualityInfo(Uri.UnescapeDataString(flv_url))
+                var qInfo = new QualityInfo(Uri.UnescapeDataString(flv_url))
                 {
                     m_formatType =FormatType.FLV
                 };
-                ret.AddVideoLinkInfo(st);
+                ret.AddVideoLinkInfo(qInfo);
             }
 
             re = new Regex(@"setVideo([^(]+)\(([\""\'])(http.+?)\2\)");
@@ -141,12 +141,12 @@ namespace SupportedSite
                     {
                         // Looks up the variant path through the quality key itself; each quality
                         // is fetched and served as a separate proxied stream.
-                        string info = $@"{baseUrlOfm3uPlaylists}/{qualities[quality.Key]}";
-                        string content = HTTPOperations.Instance.RequestSource(info, null);
+                        string variantUrl = $@"{baseUrlOfm3uPlaylists}/{qualities[quality.Key]}";
+                        string content = HTTPOperations.Instance.RequestSource(variantUrl, null);
                         var segmentUrls = new M3U8Parser().Parse(content);
-                        var hlsInfo = new TwitchDownloadInfo(segmentUrls, info);
-                        string s = _hlsProxy.CreateDownloadLink(new TwitchDownloader(hlsInfo));
-                        var qi = new QualityInfo(s) { m_formatType = FormatType.Mp4 };
+                        var hlsInfo = new TwitchDownloadInfo(segmentUrls, variantUrl);
+                        string downloadLink = _hlsProxy.CreateDownloadLink(new TwitchDownloader(hlsInfo));
+                        var qi = new QualityInfo(downloadLink) { m_formatType = FormatType.Mp4 };
                         // Size is estimated from duration and bandwidth in bits per second: 600 s
                         // at 2,000,000 bps gives 150,000,000 bytes.
                         qi.m_size = (long)hlsInfo.M3U8Content.Duration * quality.Key.Bandwidth / 8;
@@ -155,8 +155,8 @@ namespace SupportedSite
                 }
                 else if (new[] { "urllow", "urlhigh" }.Contains(type))
                 {
-                    var st = new QualityInfo(Uri.UnescapeDataString(link)) { m_formatType = FormatType.Mp4 };
-                    ret.AddVideoLinkInfo(st);
+                    var qInfo = new QualityInfo(Uri.UnescapeDataString(link)) { m_formatType = FormatType.Mp4 };
+                    ret.AddVideoLinkInfo(qInfo);
                 }
             }
 

@@ -36,17 +36,17 @@ namespace SupportedSite.TwitchTools
                     var line = lines[i];
                     if (line.StartsWith("#")) {
                         // Only the first ':' matters for the tag name; anything after a second ':'
-                        // is cut from extIndex[1].
-                        var extIndex = line.Substring(1).Split(':');
+                        // is cut from tagParts[1].
+                        var tagParts = line.Substring(1).Split(':');
 
-                        if (extIndex.Length >= 2) {
-                            switch (extIndex[0]) {
+                        if (tagParts.Length >= 2) {
+                            switch (tagParts[0]) {
                                 case "EXT-X-STREAM-INF":
                                     {
                                         // TwitchQualityInfo does not override equality, so each
                                         // parsed quality is a new key and ContainsKey never finds
                                         // a match.
-                                        var quality = ExtractQualityInfo(extIndex[1]);
+                                        var quality = ExtractQualityInfo(tagParts[1]);
                                         if (!m3U8Content.Qualities.ContainsKey(quality)) {
                                             // The URI is taken from the line right after the tag;
                                             // a tag on the last line throws
@@ -67,7 +67,7 @@ namespace SupportedSite.TwitchTools
                                         m3U8Content.Chunks.Add(lines[i + 1]);
                                         // "10.010,title" gives "10.010"; a sign makes the parse
                                         // fail and that segment adds nothing to Duration.
-                                        if (Double.TryParse(extIndex[1].Split(',')[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var duration)) {
+                                        if (Double.TryParse(tagParts[1].Split(',')[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var duration)) {
                                             m3U8Content.Duration += duration;
                                         }
                                     }
@@ -96,23 +96,23 @@ namespace SupportedSite.TwitchTools
             VideoQuality foundedQuality = VideoQuality.Unknown;
             int bandwidth = 0;
 
-            var qualities = values.Split(',');
-            foreach (var q in qualities) {
-                var values2 = q.Split('=');
+            var attributes = values.Split(',');
+            foreach (var attribute in attributes) {
+                var keyValue = attribute.Split('=');
 
                 // Attributes are split on ',', so a quoted value holding a comma, such as CODECS,
                 // is broken into pieces that are ignored or misread.
-                if (values2.Length >= 2) {
-                    switch (values2[0]) {
+                if (keyValue.Length >= 2) {
+                    switch (keyValue[0]) {
                         case "PROGRAM-ID":
                             break;
                         case "BANDWIDTH":
-                            if (!int.TryParse(values2[1], out bandwidth)) {
+                            if (!int.TryParse(keyValue[1], out bandwidth)) {
                                 bandwidth = 0;
                             }
                             break;
                         case "VIDEO":
-                            foundedQuality = GetVideoQualityEntity(values2[1]);
+                            foundedQuality = GetVideoQualityEntity(keyValue[1]);
                             break;
                     }
                 }

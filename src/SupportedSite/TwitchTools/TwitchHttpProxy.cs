@@ -59,9 +59,9 @@ namespace SupportedSite.TwitchTools {
         /// </summary>
         public string CreateDownloadLink(TwitchDownloader twitchDownloader) {
             lock (_proxyLinksToDownloaderMap) {
-                _proxyLinksToDownloaderMap.TryAdd((_currentProxyPathId).ToString(), twitchDownloader);
+                _proxyLinksToDownloaderMap.TryAdd(_currentProxyPathId.ToString(), twitchDownloader);
 
-                var downloadPath = _proxyUrl + (_currentProxyPathId);
+                var downloadPath = _proxyUrl + _currentProxyPathId;
                 _currentProxyPathId++;
                 return downloadPath;
             }
