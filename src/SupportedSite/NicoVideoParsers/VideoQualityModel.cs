@@ -19,30 +19,30 @@ namespace SupportedSite.NicoVideoParsers
             /// </summary>
             public SrcIdToMux GetSrcIdToMuxOject()
             {
-                var session = Session.ContentSrcIdSets;
-                if (session == null)
+                var contentSrcIdSets = Session.ContentSrcIdSets;
+                if (contentSrcIdSets == null)
                 {
                     return null;
                 }
-                var contend = session.FirstOrDefault() ;
-                if (contend == null)
+                var contentSrcIdSet = contentSrcIdSets.FirstOrDefault();
+                if (contentSrcIdSet == null)
                 {
                     return null;
                 }
-                var ids = contend.ContentSrcIds;
+                var ids = contentSrcIdSet.ContentSrcIds;
                 if (ids == null)
                 {
                     return null;
                 }
-                var pair = ids.FirstOrDefault();
-                if (pair == null)
+                var contentSrcId = ids.FirstOrDefault();
+                if (contentSrcId == null)
                 {
                     return null;
                 }
                 // The returned object is the live one inside this request, so SetNewAudioIds or
                 // SetNewVideoIds on it changes this request directly. Call it on a Clone when the
                 // original must stay untouched.
-                return pair.SrcIdToMux;
+                return contentSrcId.SrcIdToMux;
             }
             
             /// <summary>
@@ -179,11 +179,11 @@ namespace SupportedSite.NicoVideoParsers
             public List<ContentSrcId> ContentSrcIds { get; set; }
             public object Clone()
             {
-                var response = new ContentSrcIdSet()
+                var contentSrcIdSet = new ContentSrcIdSet()
                 {
                     ContentSrcIds = this.ContentSrcIds.Select(item => (ContentSrcId)item.Clone()).ToList()
                 };
-                return response;
+                return contentSrcIdSet;
             }
         }
 
@@ -536,11 +536,8 @@ namespace SupportedSite.NicoVideoParsers
             [JsonProperty("bitrate")]
             public long Bitrate { get; set; }
 
-            /// <summary>
-            /// Holds the JSON "samplingRate" value despite the property name Label.
-            /// </summary>
             [JsonProperty("samplingRate")]
-            public string Label { get; set; }
+            public string SamplingRate { get; set; }
         }
     }
 

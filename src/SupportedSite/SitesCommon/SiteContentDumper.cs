@@ -30,7 +30,6 @@ namespace SupportedSite.SitesCommon
             // calling through a wrapper or after inlining changes the folder.
             var myFrameIndex = 1; //SiteContentDumper <- ThisSite <- This site class's member
             var declType = new StackTrace().GetFrame(myFrameIndex).GetMethod().DeclaringType;
-            var basePath = AppDomain.CurrentDomain.BaseDirectory;
             var declTypeName = declType.Name;
             
             var dumpsDirPath = Path.Combine(userProfile, "!DebugSiteDumps", declTypeName);
